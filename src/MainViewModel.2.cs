@@ -13,16 +13,6 @@ public partial class MainViewModel : ObservableObject
     // --- CAMPAIGN TEMPLATES & BROADCASTING ---
     [ObservableProperty]
     private ObservableCollection<Campaign> _campaigns;
-    /// <summary>
-    /// The toolkit generates a public SelectedCampaign property from this field that raises change
-    /// notifications. Bindings must use that name.
-    /// </summary>
-    [ObservableProperty]
-    private Campaign? _selectedCampaign;
-    [ObservableProperty]
-    private ObservableCollection<TagViewItem> _availableCampaignTags;
-    [ObservableProperty]
-    private string _campaignMessage;
     [ObservableProperty]
     private string? _campaignName;
     [ObservableProperty]
@@ -47,8 +37,6 @@ public partial class MainViewModel : ObservableObject
     private ObservableCollection<Script> _scripts;
     [ObservableProperty]
     private ObservableCollection<Script> _filteredScripts;
-    [ObservableProperty]
-    private Script? _selectedScript;
 
     // --- SURVEYS & FEEDBACK MANAGEMENT ---
     [ObservableProperty]
@@ -63,22 +51,8 @@ public partial class MainViewModel : ObservableObject
     private bool _isSavingSurvey;
 
     // --- PAYMENT REQUESTS ---
-    [ObservableProperty]
-    private string _paymentRequestPhoneNumber;
-    /// <summary>
-    /// Decimal keeps currency amounts such as 0.10 exact, which double does not. The generated
-    /// property does not keep it in step with the text field below.
-    /// </summary>
-    [ObservableProperty]
-    private decimal _paymentRequestAmount;
-    [ObservableProperty]
-    private string _paymentRequestAmountText;
-    [ObservableProperty]
-    private string _paymentRequestReference;
 
     // --- GLOBAL SEARCH ENGINE ---
-    [ObservableProperty]
-    private string _searchTerm;
     [ObservableProperty]
     private bool _isSearchResultsVisible;
     [ObservableProperty]

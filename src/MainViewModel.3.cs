@@ -62,31 +62,6 @@ public partial class MainViewModel : ObservableObject
     private System.Collections.ObjectModel.ObservableCollection<TagViewItem> _selectedContactTags;
 
     [ObservableProperty]
-    private string _contactFilterText;
-
-    /// <summary>
-    /// The generated setter calls this only when the new text differs from the old one, and after
-    /// the field is stored, so the row highlighting is computed from the new filter. Writing the
-    /// backing field directly skips this refresh.
-    /// </summary>
-    partial void OnContactFilterTextChanged(string value)
-    {
-        UpdateContactRowBackgrounds();
-    }
-
-    [ObservableProperty]
-    private string _scriptFilterText;
-
-    /// <summary>
-    /// Same rule as the contact filter: only a real change to the text re-runs the template row
-    /// highlighting, and the new value is already in place.
-    /// </summary>
-    partial void OnScriptFilterTextChanged(string value)
-    {
-        UpdateTemplateRowBackgrounds();
-    }
-
-    [ObservableProperty]
     private string _saveAddressBookContactButtonText;
 
     [ObservableProperty]

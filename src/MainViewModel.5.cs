@@ -152,6 +152,10 @@ public partial class MainViewModel : ObservableObject
         LoadTagsForSelectedContact();
     }
 
+    /// <summary>
+    /// The toolkit generates a public SelectedCampaign property from this field that raises change
+    /// notifications. Bindings must use that name.
+    /// </summary>
     [ObservableProperty]
     private Campaign? selectedCampaign;
 
@@ -255,6 +259,9 @@ public partial class MainViewModel : ObservableObject
         SendPaymentRequestCommand.NotifyCanExecuteChanged();
     }
 
+    /// <summary>
+    /// Decimal keeps currency amounts such as 0.10 exact, which double does not.
+    /// </summary>
     [ObservableProperty]
     private decimal paymentRequestAmount;
 
@@ -367,6 +374,11 @@ public partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private string contactFilterText = string.Empty;
 
+    /// <summary>
+    /// The generated setter calls this only when the new text differs from the old one, and after
+    /// the field is stored, so the row highlighting is computed from the new filter. Writing the
+    /// backing field directly skips this refresh.
+    /// </summary>
     partial void OnContactFilterTextChanged(string value)
     {
         ApplyContactsFilter();
@@ -376,5 +388,9 @@ public partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private string scriptFilterText = string.Empty;
 
+    /// <summary>
+    /// Same rule as the contact filter: only a real change to the text re-runs the template row
+    /// highlighting, and the new value is already in place.
+    /// </summary>
     partial void OnScriptFilterTextChanged(string value) => ApplyScriptFilter();
 }

@@ -70,13 +70,7 @@ public partial class MainViewModel : ObservableObject
 	private bool _isTemplatePopupVisible;
 
 	[ObservableProperty]
-	private bool _isTemplateUseEnabled;
-
-	[ObservableProperty]
 	private bool _isActionListVisible;
-
-	[ObservableProperty]
-	private string _newSmsPhoneNumber;
 
 	[ObservableProperty]
 	private string _newSmsMessage;
@@ -110,11 +104,4 @@ public partial class MainViewModel : ObservableObject
 	private ObservableCollection<TagViewItem> _tagsCollectionItems;
 
 	[ObservableProperty]
-	private ObservableCollection<TagViewItem> _availableContactTags;
-
-	/// <summary>
-	/// This is the only field declared nullable, so readers must handle null.
-	/// </summary>
-	[ObservableProperty]
-	private Contact? _selectedContact;
-}
+	private ObservableCollection<TagViewItem> _availableContactTags;}
