@@ -31,6 +31,10 @@ public partial class MainViewModel : ObservableObject
         UpdateSelectedContactFriendlyName();
         if (value is null) return;
 
+        // Its contact is selected as soon as it is loaded and shown.
+        _pendingContactPhoneNumber = value.PhoneNumber;
+        TryApplyPendingContactSelection();
+
         // Only unread threads are written back, so reselecting a read thread causes no update
         // call.
         if (!value.IsRead)

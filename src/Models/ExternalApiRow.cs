@@ -1,0 +1,4 @@
+namespace QuavoRix.WinUI.Models;
+
+/// <summary>One line of the external info panel.</summary>
+public record ExternalApiRow(string Label, string Value);

@@ -1,0 +1,5 @@
+namespace QuavoRix.WinUI.Models;
+
+public class ExternalApiValue
+{
+}
