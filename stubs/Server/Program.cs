@@ -1,0 +1,3 @@
+using QuavoRix.Stubs.Server;
+
+BackEndStub.Build(args).Run();
