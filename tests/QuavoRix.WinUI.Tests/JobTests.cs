@@ -224,4 +224,98 @@ public sealed class JobTests : IAsyncLifetime
         _vm.IsDarkMode = false;
         Assert.False((await LoadedAsync()).IsDarkMode);
     }
+
+    // --- The rules and branches the jobs rest on ---
+
+    [Fact]
+    public void Numbers_are_normalised_with_helper_texts()
+    {
+        _vm.NewSmsPhoneNumber = "555-0100";
+        Assert.StartsWith("Enter a valid US phone number", _vm.NewSmsWillBeSentToMessage);
+        _vm.NewSmsPhoneNumber = "25550100009";
+        Assert.False(_vm.IsNewSmsPhoneNumberValid);
+        _vm.NewSmsPhoneNumber = "15550100009";
+        Assert.Equal("Will be sent to +15550100009", _vm.NewSmsWillBeSentToMessage);
+        _vm.NewSmsPhoneNumber = " ";
+        Assert.Equal("", _vm.NewSmsWillBeSentToMessage);
+    }
+
+    [Fact]
+    public async Task A_lookup_answer_for_a_number_since_edited_is_dropped()
+    {
+        _vm.NewSmsPhoneNumber = "5550109999";
+        _vm.NewSmsPhoneNumber = "555";
+        await Task.Delay(500);
+        Assert.StartsWith("Enter a valid", _vm.NewSmsWillBeSentToMessage);
+    }
+
+    [Fact]
+    public void Amount_text_that_does_not_parse_gives_zero()
+    {
+        _vm.PaymentRequestAmountText = "12.34";
+        Assert.Equal(12.34m, _vm.PaymentRequestAmount);
+        _vm.PaymentRequestAmountText = "abc";
+        Assert.Equal(0m, _vm.PaymentRequestAmount);
+    }
+
+    [Fact]
+    public void Commands_run_only_when_their_rules_allow()
+    {
+        Assert.False(_vm.StartCampaignCommand.CanExecute(null));
+        _vm.CampaignMessage = "Hi";
+        Assert.True(_vm.StartCampaignNowCommand.CanExecute(null));
+        _vm.SelectedCampaign = _vm.Campaigns[0];
+        Assert.True(_vm.SendPendingCampaignCommand.CanExecute(null));
+        _vm.SelectedCampaign = new Campaign { Id = 9, Status = "Running" };
+        Assert.False(_vm.SendPendingCampaignCommand.CanExecute(null));
+
+        _vm.SelectedScript = _vm.Scripts[0];
+        Assert.False(_vm.UseScriptCommand.CanExecute(null));
+        _vm.IsNewMessageVisible = true;
+        Assert.True(_vm.UseScriptCommand.CanExecute(null));
+
+        _vm.PaymentRequestPhoneNumber = "5550100004";
+        _vm.PaymentRequestAmountText = "5";
+        Assert.False(_vm.SendPaymentRequestCommand.CanExecute(null));
+        _vm.PaymentRequestReference = "R1";
+        Assert.True(_vm.SendPaymentRequestCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public void Only_a_refresh_of_the_running_campaign_updates_its_counts()
+    {
+        _vm.SelectedCampaign = new Campaign { Id = 7, Status = "Running", SentCount = 1, TotalRecipients = 5 };
+        Assert.True(_vm.IsCampaignRunning);
+        _vm.SelectedCampaign = new Campaign { Id = 7, Status = "Running", SentCount = 4, TotalRecipients = 5 };
+        Assert.Equal((4, 5), (_vm.ActiveCampaignSent, _vm.ActiveCampaignTotal));
+        _vm.SelectedCampaign = new Campaign { Id = 8, Status = "Running", SentCount = 2, TotalRecipients = 2 };
+        Assert.Equal((7, 4), (_vm.ActiveCampaign?.Id, _vm.ActiveCampaignSent));
+    }
+
+    [Fact]
+    public async Task Agent_names_differing_in_case_send_nothing_and_unassigned_turns_grey()
+    {
+        var thread = _vm.SelectedThread = _vm.CurrentThreads.Single(t => t.Id == 1);
+        _vm.SelectedAgent = new Agent { FriendlyName = "ALICE" };
+        Assert.Equal("Alice", thread.AssignedTo);
+
+        _vm.SelectedAgent = new Agent { FriendlyName = "unassigned" };
+        await Until(() => thread.AssignedToColor == "#808080");
+        Assert.Equal("unassigned", (await ServerThread(1)).AssignedTo);
+    }
+
+    [Fact]
+    public async Task A_server_failure_leaves_the_state_consistent()
+    {
+        await _server.StopAsync();
+        _vm.SelectedThread = _vm.CurrentThreads.Single(t => t.Id == 3);
+        _vm.SelectedAgent = _vm.Agents!.Single(a => a.FriendlyName == "Alice");
+        await Until(() => _vm.ExternalApiErrorText is not null && !_vm.IsExternalApiLoading);
+        Assert.Empty(_vm.ExternalApiRows!);
+
+        _vm.SearchTerm = "invoice";
+        await Until(() => !string.IsNullOrEmpty(_vm.SearchMessagesErrorText) && !_vm.IsSearchingMessages);
+        Assert.Empty(_vm.SearchResults);
+        Assert.Equal(3, _vm.CurrentThreads.Count);
+    }
 }
