@@ -12,10 +12,7 @@ using QuavoRix.WinUI.Views;
 
 namespace QuavoRix.WinUI;
 
-/// <summary>
-/// Joins the program: configuration, the DataService, the view model on the UI thread's queue and
-/// the main window. With no XAML compiler, the controls' metadata comes from the controls library.
-/// </summary>
+/// <summary>With no XAML compiler, the controls' metadata comes from the controls library.</summary>
 public sealed class App : Application, IXamlMetadataProvider
 {
     private readonly XamlControlsXamlMetaDataProvider _metadata = new();

@@ -152,7 +152,6 @@ public partial class MainViewModel : ObservableObject
 		}), showMessage: true);
 	}
 
-	/// <summary>Runs the action on the UI thread.</summary>
 	private void Ui(Action action)
 	{
 		if (_dispatcherQueue is null || _dispatcherQueue.HasThreadAccess)
@@ -338,7 +337,6 @@ public partial class MainViewModel : ObservableObject
 			FilteredContacts[i].RowBackground = RowBackground(i);
 	}
 
-	/// <summary>Alternate rows are striped.</summary>
 	private static string RowBackground(int index) => index % 2 == 0 ? "#00000000" : "#18808080";
 
 	/// <summary>The selected thread gets the name of the contact with its number.</summary>
@@ -422,7 +420,6 @@ public partial class MainViewModel : ObservableObject
 
 	private bool CanSaveSelectedScript() => SelectedScript is not null;
 
-	/// <summary>Creates or updates the selected template; the list is reloaded and the saved one selected.</summary>
 	[RelayCommand(CanExecute = nameof(CanSaveSelectedScript))]
 	private async Task SaveSelectedScriptAsync()
 	{
@@ -449,11 +446,9 @@ public partial class MainViewModel : ObservableObject
 
 	private bool CanStartCampaign() => !string.IsNullOrWhiteSpace(CampaignMessage);
 
-	/// <summary>Creates a pending campaign for the contacts with the ticked tags.</summary>
 	[RelayCommand(CanExecute = nameof(CanStartCampaign))]
 	private Task StartCampaignAsync() => CreateCampaignAsync(sendNow: false);
 
-	/// <summary>Creates the campaign and sends it at once.</summary>
 	[RelayCommand(CanExecute = nameof(CanStartCampaign))]
 	private Task StartCampaignNowAsync() => CreateCampaignAsync(sendNow: true);
 

@@ -12,9 +12,8 @@ using Thread = QuavoRix.WinUI.Models.Thread;
 namespace QuavoRix.WinUI.Services;
 
 /// <summary>
-/// The back end's HTTP API. Each call hands its callback the server's answer, or null when the call
-/// fails; a failure is shown as an app notification when showMessage is true, else only logged.
-/// The callback runs where the call's continuation runs, which may be off the UI thread.
+/// The back end's HTTP API. Each call hands its callback the server's answer, or null when it fails;
+/// a failure is shown as an app notification when showMessage is true, else only logged.
 /// </summary>
 public class DataService
 {
@@ -36,11 +35,10 @@ public class DataService
     public Task GetThreadsAsync(Action<List<Thread>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Get, "api/threads", null, callback, showMessage);
 
-    /// <summary>Stores the thread's read state, assignment and status; the server's copy comes back.</summary>
     public Task UpdateThreadAsync(Thread thread, Action<Thread?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Put, $"api/threads/{thread.Id}", thread, callback, showMessage);
 
-    /// <summary>The carrier's line type of an E.164 number ("mobile", "landline", ...); empty when unknown.</summary>
+    /// <summary>The carrier's line type of the number; empty when unknown.</summary>
     public Task LookupPhoneNumber(string e164, Action<string?> callback, bool showMessage) =>
         SendAsync<JsonObject>(HttpMethod.Get, $"api/lookup/{Uri.EscapeDataString(e164)}", null,
             answer => callback(answer is null ? null : answer["lineType"]?.GetValue<string>() ?? string.Empty), showMessage);
@@ -48,7 +46,6 @@ public class DataService
     public Task GetContactsAsync(Action<List<Contact>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Get, "api/contacts", null, callback, showMessage);
 
-    /// <summary>The tags of each of the given contacts, by contact id.</summary>
     public Task GetContactTagsAsync(IEnumerable<int> contactIds, Action<Dictionary<int, List<TagViewItem>>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Post, "api/contacts/tags", contactIds, callback, showMessage);
 
@@ -58,7 +55,6 @@ public class DataService
     public Task GetScriptsAsync(Action<List<Script>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Get, "api/scripts", null, callback, showMessage);
 
-    /// <summary>Creates the template when its Id is 0 or less, else updates it; the saved copy comes back.</summary>
     public Task SaveScriptAsync(Script script, Action<Script?> callback, bool showMessage) => script.Id > 0
         ? SendAsync(HttpMethod.Put, $"api/scripts/{script.Id}", script, callback, showMessage)
         : SendAsync(HttpMethod.Post, "api/scripts", script, callback, showMessage);
@@ -66,18 +62,16 @@ public class DataService
     public Task GetCampaignsAsync(Action<List<Campaign>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Get, "api/campaigns", null, callback, showMessage);
 
-    /// <summary>Creates a pending campaign for the contacts that carry any of the tags.</summary>
     public Task CreateCampaignAsync(string? name, string message, IEnumerable<int> tagIds, Action<Campaign?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Post, "api/campaigns", new { name, message, tagIds }, callback, showMessage);
 
     public Task SendCampaignAsync(int campaignId, Action<Campaign?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Post, $"api/campaigns/{campaignId}/send", null, callback, showMessage);
 
-    /// <summary>Searches the bodies of all stored messages.</summary>
     public Task SearchMessagesAsync(string term, Action<List<SmsMessage>?> callback, bool showMessage) =>
         SendAsync(HttpMethod.Get, $"api/messages/search?term={Uri.EscapeDataString(term)}", null, callback, showMessage);
 
-    /// <summary>Sends a check request to the number; the callback gets true once the server took it.</summary>
+    /// <summary>The callback gets true once the server took the request.</summary>
     public Task SendPaymentRequestAsync(string e164, decimal amount, string reference, Action<bool> callback, bool showMessage) =>
         SendAsync<JsonObject>(HttpMethod.Post, "api/payment-requests", new { phoneNumber = e164, amount, reference },
             answer => callback(answer is not null), showMessage);
