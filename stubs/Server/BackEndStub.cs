@@ -58,7 +58,7 @@ public static class BackEndStub
         List<Thread> threads = [];
         List<Script> scripts = [new(1, "Greeting", "Hello, thanks for reaching out!"), new(2, "Invoice reminder", "Your invoice is ready to view."), new(3, "Closing hours", "We are closed on Sundays.")];
         List<Campaign> campaigns = [new() { Id = 1, Name = "Spring sale", Message = "20% off this week", TagIds = [1], TotalRecipients = Recipients([1]).Count }];
-        var payments = 0;
+        List<PaymentRequest> payments = [];
         var gate = new object();
 
         // Adds a message to the number's thread, made when there is none.
@@ -159,8 +159,9 @@ public static class BackEndStub
                 return Results.BadRequest("A check request needs a US number, an amount above 0 and a reference.");
             lock (gate)
             {
+                payments.Add(request);
                 AddMessage(E164(request.PhoneNumber), $"Check request for ${request.Amount:0.00} ({request.Reference})", DateTime.UtcNow);
-                return Results.Ok(new { Id = ++payments, request.PhoneNumber, request.Amount, request.Reference });
+                return Results.Ok(new { Id = payments.Count, request.PhoneNumber, request.Amount, request.Reference });
             }
         });
 
