@@ -141,7 +141,7 @@ public partial class MainViewModel : ObservableObject
 		await _dataService.GetAgentsAsync(agents => Ui(() => Agents = new(agents ?? [])), showMessage: true);
 		await _dataService.GetContactsAsync(contacts => Ui(() => Contacts = new(contacts ?? [])), showMessage: true);
 		await _dataService.GetThreadsAsync(threads => Ui(() => CurrentThreads = new(threads ?? [])), showMessage: true);
-		await _dataService.GetScriptsAsync(scripts => Ui(() => Scripts = new(scripts ?? [])), showMessage: true);
+		await LoadScriptsAsync();
 		await RefreshCampaignsAsync(null);
 		await _dataService.GetTagsAsync(tags => Ui(() =>
 		{
@@ -342,12 +342,13 @@ public partial class MainViewModel : ObservableObject
 	/// <summary>The selected thread gets the name of the contact with its number.</summary>
 	private void UpdateSelectedContactFriendlyName()
 	{
-		var thread = SelectedThread;
-		var contact = thread is null ? null : Contacts?.FirstOrDefault(c =>
-			NormalizePhoneNumber(c.Phone) == NormalizePhoneNumber(thread.PhoneNumber));
+		var contact = SelectedThread is null ? null : ContactWithNumber(Contacts ?? [], SelectedThread.PhoneNumber);
 		if (!string.IsNullOrWhiteSpace(contact?.Name))
-			thread!.DisplayName = contact.Name;
+			SelectedThread!.DisplayName = contact.Name;
 	}
+
+	private static Contact? ContactWithNumber(IEnumerable<Contact> contacts, string phoneNumber) =>
+		contacts.FirstOrDefault(c => NormalizePhoneNumber(c.Phone) == NormalizePhoneNumber(phoneNumber));
 
 	/// <summary>A reload brings new instances; the selected contact's new instance stays selected.</summary>
 	private void PreserveSelectedContactInstance(ObservableCollection<Contact>? contacts)
@@ -358,8 +359,7 @@ public partial class MainViewModel : ObservableObject
 
 	private void TryApplyPendingContactSelection()
 	{
-		var match = _pendingContactPhoneNumber is null ? null : FilteredContacts.FirstOrDefault(c =>
-			NormalizePhoneNumber(c.Phone) == NormalizePhoneNumber(_pendingContactPhoneNumber));
+		var match = _pendingContactPhoneNumber is null ? null : ContactWithNumber(FilteredContacts, _pendingContactPhoneNumber);
 		if (match is null)
 			return;
 		_pendingContactPhoneNumber = null;
@@ -427,9 +427,12 @@ public partial class MainViewModel : ObservableObject
 		await _dataService.SaveScriptAsync(SelectedScript!, script => saved = script, showMessage: true);
 		if (saved is null)
 			return;
-		await _dataService.GetScriptsAsync(scripts => Ui(() => Scripts = new(scripts ?? [])), showMessage: true);
+		await LoadScriptsAsync();
 		SelectedScript = Scripts.FirstOrDefault(s => s.Id == saved.Id);
 	}
+
+	private Task LoadScriptsAsync() =>
+		_dataService.GetScriptsAsync(scripts => Ui(() => Scripts = new(scripts ?? [])), showMessage: true);
 
 	private bool CanUseScript() => SelectedScript is not null && IsTemplateUseEnabled;
 
@@ -439,10 +442,12 @@ public partial class MainViewModel : ObservableObject
 	// --- CAMPAIGNS ---
 	private void UpdateCampaignRecipientCount()
 	{
-		var ticked = (AvailableCampaignTags ?? []).Where(t => t.IsSelected).Select(t => t.Id).ToHashSet();
+		var ticked = TickedCampaignTagIds();
 		CampaignRecipientCount = (Contacts ?? []).Count(c =>
 			_contactTags.TryGetValue(c.Id, out var tags) && tags.Any(t => ticked.Contains(t.Id)));
 	}
+
+	private List<int> TickedCampaignTagIds() => AvailableCampaignTags.Where(t => t.IsSelected).Select(t => t.Id).ToList();
 
 	private bool CanStartCampaign() => !string.IsNullOrWhiteSpace(CampaignMessage);
 
@@ -459,9 +464,8 @@ public partial class MainViewModel : ObservableObject
 
 	private async Task CreateCampaignAsync(bool sendNow)
 	{
-		var tagIds = AvailableCampaignTags.Where(t => t.IsSelected).Select(t => t.Id).ToList();
 		Campaign? created = null;
-		await _dataService.CreateCampaignAsync(CampaignName, CampaignMessage, tagIds, campaign => created = campaign, showMessage: true);
+		await _dataService.CreateCampaignAsync(CampaignName, CampaignMessage, TickedCampaignTagIds(), campaign => created = campaign, showMessage: true);
 		if (created is null)
 			return;
 		if (sendNow)
