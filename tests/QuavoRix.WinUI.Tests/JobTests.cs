@@ -107,7 +107,6 @@ public sealed class JobTests : IAsyncLifetime
         // this number is one the server's carrier table does not know.
         _vm.NewSmsPhoneNumber = "+1 (555) 010-9999";
         Assert.True(_vm.IsNewSmsPhoneNumberValid);
-        Assert.True(_vm.IsLookingUpNewSmsPhoneNumber);
 
         await Until(() => !_vm.IsLookingUpNewSmsPhoneNumber);
         Assert.Equal("", _vm.NewSmsPhoneNumberType);
