@@ -80,6 +80,13 @@ public partial class MainViewModel : ObservableObject
 
     partial void OnNewSmsPhoneNumberChanged(string value)
     {
+        // Debounce: only lookup when we haven't looked up this normalized value yet.
+        // Checked first, so such an edit keeps the pending lookup or the result shown.
+        if (TryNormalizeUsToE164(value, out var looked) && string.Equals(_lastNewSmsLookupE164, looked, StringComparison.OrdinalIgnoreCase))
+        {
+            return;
+        }
+
         // Reset lookup results while typing
         NewSmsPhoneNumberType = string.Empty;
         IsNewSmsPhoneNumberValid = false;
@@ -112,11 +119,6 @@ public partial class MainViewModel : ObservableObject
         IsNewSmsPhoneNumberValid = true;
         NewSmsWillBeSentToMessage = $"Will be sent to {e164}";
 
-        // Debounce: only lookup when we haven't looked up this normalized value yet.
-        if (string.Equals(_lastNewSmsLookupE164, e164, StringComparison.OrdinalIgnoreCase))
-        {
-            return;
-        }
         // Recorded before the lookup starts, so further edits that normalize to the same E.164
         // number do not start another lookup while this one is pending.
         _lastNewSmsLookupE164 = e164;
@@ -126,9 +128,11 @@ public partial class MainViewModel : ObservableObject
         {
             // The stale-result check runs before marshalling to the UI thread, so a discarded
             // result never queues UI work.
+            // It runs again on the UI thread, for an edit made in between.
             if (seq != _newSmsLookupSeq) return;
             Ui(() =>
             {
+                if (seq != _newSmsLookupSeq) return;
                 NewSmsPhoneNumberType = carrierType ?? string.Empty;
                 IsLookingUpNewSmsPhoneNumber = false;
 
@@ -287,6 +291,11 @@ public partial class MainViewModel : ObservableObject
             return;
         }
         // Accept "12.34" / "12,34" / "$12.34" / "1,234.56".
+        // A comma before one or two final digits, with no dot, is a decimal comma.
+        if (System.Text.RegularExpressions.Regex.IsMatch(t, @"^[^.]*,\d{1,2}$"))
+        {
+            t = t.Replace(",", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+        }
         if (decimal.TryParse(t, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands | System.Globalization.NumberStyles.AllowCurrencySymbol, System.Globalization.CultureInfo.CurrentCulture, out var n)
             || decimal.TryParse(t, System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowThousands | System.Globalization.NumberStyles.AllowCurrencySymbol, System.Globalization.CultureInfo.GetCultureInfo("en-US"), out n))
         {

@@ -203,6 +203,8 @@ public sealed class JobTests : IAsyncLifetime
     public async Task Payment_request_previews_and_is_sent()
     {
         _vm.PaymentRequestPhoneNumber = "555-010-0004";
+        _vm.PaymentRequestAmountText = "12,34";
+        Assert.Equal(12.34m, _vm.PaymentRequestAmount);
         _vm.PaymentRequestAmountText = "$1,234.56";
         Assert.Equal(1234.56m, _vm.PaymentRequestAmount);
         Assert.Equal("Send a check request for $1,234.56 to +15550100004", _vm.PaymentRequestTextPreview);
