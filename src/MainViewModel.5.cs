@@ -82,7 +82,8 @@ public partial class MainViewModel : ObservableObject
     {
         // Debounce: only lookup when we haven't looked up this normalized value yet.
         // Checked first, so such an edit keeps the pending lookup or the result shown.
-        if (TryNormalizeUsToE164(value, out var looked) && string.Equals(_lastNewSmsLookupE164, looked, StringComparison.OrdinalIgnoreCase))
+        var isUsNumber = TryNormalizeUsToE164(value, out var e164);
+        if (isUsNumber && string.Equals(_lastNewSmsLookupE164, e164, StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -108,7 +109,7 @@ public partial class MainViewModel : ObservableObject
         }
 
         // Keep it short: show helper text as soon as we have a US number (10 digits or +1XXXXXXXXXX).
-        if (!TryNormalizeUsToE164(value, out var e164))
+        if (!isUsNumber)
         {
             NewSmsWillBeSentToMessage = "Enter a valid US phone number (10 digits) or +1XXXXXXXXXX.";
             _lastNewSmsLookupE164 = null;
