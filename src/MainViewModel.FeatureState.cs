@@ -50,8 +50,6 @@ public partial class MainViewModel : ObservableObject
     [ObservableProperty]
     private bool _isSavingSurvey;
 
-    // --- PAYMENT REQUESTS ---
-
     // --- GLOBAL SEARCH ENGINE ---
     [ObservableProperty]
     private bool _isSearchResultsVisible;
