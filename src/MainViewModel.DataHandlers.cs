@@ -101,9 +101,8 @@ public partial class MainViewModel : ObservableObject
 
                 // The agent lookup matches the name exactly, with case, while "Unassigned" matches
                 // without case and gets grey; any other unknown name gets an empty color.
-                var agentColor = Agents.FirstOrDefault(a => a.FriendlyName == updated.AssignedTo)?.HexColor
+                updated.AssignedToColor = Agents.FirstOrDefault(a => a.FriendlyName == updated.AssignedTo)?.HexColor
                     ?? (updated.AssignedTo.Equals("Unassigned", StringComparison.OrdinalIgnoreCase) ? "#808080" : string.Empty);
-                updated.AssignedToColor = agentColor;
 
                 if (existing is not null)
                 {
